@@ -1,0 +1,8 @@
+namespace DataUploader {
+    
+    
+    public partial class Default {
+        
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
