@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Configuration;
 
@@ -22,30 +23,97 @@ namespace DataUploader  {
         }
 
         /// <summary>
-        /// The array holds maxDocsToUpload * 2 entries, but only the first two are filled. For
-        /// example, a setting of 5 gives 10 entries, and entries 2 to 9 stay null.
+        /// The array holds maxDocsToUpload * 2 entries: the documents whose NUMERO is above
+        /// numeroFrom, in NUMERO order, give their address at 2*i and their customer's at 2*i+1.
+        /// For example, a setting of 5 with 2 new documents gives 10 entries, and entries 4 to 9
+        /// stay null.
         /// </summary>
         public string[] getNewDocsUrls(int numeroFrom)
         {
             int iMax = Convert.ToInt32(ConfigurationManager.AppSettings["maxDocsToUpload"]);
             string[] result = new string[iMax * 2];
-            string[] rCli = new string[19];
-            string[] rDoc = new String[12];
-
-            // Every index that createUrlDoc reads is filled with an empty string, so its format
-            // never sees null.
-            for (int i = 0; i < 19; i++)
-                rCli[i] = "";
-
-            for (int i = 0; i < 11; i++)
-                rDoc[i] = "";
-
-            result[0] = createUrlDoc(rCli);
-            result[1] = createUrlCli(rDoc);
+            List<string[]> docs = new List<string[]>();
+            try
+            {
+                conn.Open();
+                using (OdbcCommand command = new OdbcCommand(sqlTesDocum + " WHERE DB2_TESDOCUM.NUMERO > ? ORDER BY DB2_TESDOCUM.NUMERO;", conn))
+                {
+                    command.Parameters.AddWithValue("NUMERO", numeroFrom);
+                    using (OdbcDataReader reader = command.ExecuteReader())
+                    {
+                        while (docs.Count < iMax && reader.Read())
+                            docs.Add(leggiRiga(reader, 19));
+                    }
+                }
+                for (int i = 0; i < docs.Count; i++)
+                {
+                    result[2 * i] = createUrlDoc(docs[i]);
+                    result[2 * i + 1] = urlCliente(docs[i][12]);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                conn.Close();
+            }
 
             return result;
         }
 
+        /// <summary>
+        /// The columns of DB2_TESDOCUM that createUrlDoc sends, in its order.
+        /// </summary>
+        protected const string sqlTesDocum = "SELECT DB2_TESDOCUM.TIPOPROTOC, DB2_TESDOCUM.NUMERO, DB2_TESDOCUM.ESERPROTOC, DB2_TESDOCUM.NUMEPROTOC, DB2_TESDOCUM.DATAPROTOC, DB2_TESDOCUM.ESERRIFERI, DB2_TESDOCUM.NUMERIFERI, DB2_TESDOCUM.TIPORIFERI, DB2_TESDOCUM.DATARIFERI, DB2_TESDOCUM.NUMEDOCRIF, DB2_TESDOCUM.DATADOCRIF, DB2_TESDOCUM.ESERCOLLEG, DB2_TESDOCUM.CLI_FOR, DB2_TESDOCUM.DESTINATAR, DB2_TESDOCUM.RGSOC_DEST, DB2_TESDOCUM.INDIR_DEST, DB2_TESDOCUM.LOCAL_DEST, DB2_TESDOCUM.CAP_DEST, DB2_TESDOCUM.ULT_AGG FROM DB2_TESDOCUM";
+
+        /// <summary>
+        /// Reads the first n columns of the current row.
+        /// </summary>
+        protected string[] leggiRiga(OdbcDataReader reader, int n)
+        {
+            string[] riga = new string[n];
+            for (int i = 0; i < n; i++)
+            { 
+                try
+                {
+                    // Spaces become '+', so they stay spaces once they are placed
+                    // in the query string. A NULL column throws in GetString and
+                    // becomes "".
+                    riga[i] = reader.GetString(i).Trim().Replace(" ", "+");
+                }
+                catch
+                {
+                    riga[i] = ""; 
+                }
+            }
+            return riga;
+        }
+
+        /// <summary>
+        /// The customer's address for the code CLI_FOR of a document. If no customer matches,
+        /// only CodCliente is filled.
+        /// </summary>
+        protected string urlCliente(string codice)
+        {
+            string[] rDoc = new String[12];
+            rDoc[0] = codice;
+            string sql = "SELECT DB2_CLIFO.CODICE, DB2_CLIFO.RAGIONESOC, DB2_CLIFO.COFI, DB2_CLIFO.TEL, '' AS CELL, 1 AS ENABLE_SMS, '' AS EMAIL,  DB2_CLIFO.INDIR1, DB2_CLIFO.CAP, DB2_CLIFO.LOCALITA, DB2_CLIFO.PROVINCIA, '' AS NoteCli FROM DB2_CLIFO WHERE DB2_CLIFO.TIPO='C' AND DB2_CLIFO.CODICE = ?;";
+            using (OdbcCommand command2 = new OdbcCommand(sql, conn))
+            {
+                // If no document row was read, rDoc[0] is null and the lookup runs with an
+                // empty code.
+                command2.Parameters.AddWithValue("CODICE", rDoc[0] ?? "");
+                using (OdbcDataReader reader2 = command2.ExecuteReader())
+                {
+                    while (reader2.Read())
+                    {
+                        rDoc = leggiRiga(reader2, 12);
+                    }
+                }
+            }
+            return createUrlCli(rDoc);
+        }
 
         /// <summary>
         /// Returns two addresses: [0] is the document and [1] is its customer. If the lookup fails,
@@ -65,7 +133,7 @@ namespace DataUploader  {
                 string tipo =  CodDoc.Substring(0,2);
                 string numero = CodDoc.Replace(tipo, "");
                 using (OdbcCommand command = new OdbcCommand(
-                    "SELECT DB2_TESDOCUM.TIPOPROTOC, DB2_TESDOCUM.NUMERO, DB2_TESDOCUM.ESERPROTOC, DB2_TESDOCUM.NUMEPROTOC, DB2_TESDOCUM.DATAPROTOC, DB2_TESDOCUM.ESERRIFERI, DB2_TESDOCUM.NUMERIFERI, DB2_TESDOCUM.TIPORIFERI, DB2_TESDOCUM.DATARIFERI, DB2_TESDOCUM.NUMEDOCRIF, DB2_TESDOCUM.DATADOCRIF, DB2_TESDOCUM.ESERCOLLEG, DB2_TESDOCUM.CLI_FOR, DB2_TESDOCUM.DESTINATAR, DB2_TESDOCUM.RGSOC_DEST, DB2_TESDOCUM.INDIR_DEST, DB2_TESDOCUM.LOCAL_DEST, DB2_TESDOCUM.CAP_DEST, DB2_TESDOCUM.ULT_AGG FROM DB2_TESDOCUM WHERE DB2_TESDOCUM.TIPOPROTOC=? AND DB2_TESDOCUM.NUMEPROTOC =? AND DB2_TESDOCUM.ESERPROTOC =?;",
+                    sqlTesDocum + " WHERE DB2_TESDOCUM.TIPOPROTOC=? AND DB2_TESDOCUM.NUMEPROTOC =? AND DB2_TESDOCUM.ESERPROTOC =?;",
                     conn))
                 {
                     command.Parameters.AddWithValue("TIPOPROTOC", tipo);
@@ -76,20 +144,7 @@ namespace DataUploader  {
                         // If several rows match, the last one wins. If no row matches, result[0]
                         // stays null.
                         while (reader.Read()) {
-                            for (int i = 0; i < 19; i++)
-                            { 
-                                try
-                                {
-                                    // Spaces become '+', so they stay spaces once they are placed
-                                    // in the query string. A NULL column throws in GetString and
-                                    // becomes "".
-                                    rCli[i] = reader.GetString(i).Trim().Replace(" ", "+");
-                                }
-                                catch
-                                {
-                                    rCli[i] = ""; 
-                                }
-                            }
+                            rCli = leggiRiga(reader, 19);
 
                             // Column 12 (CLI_FOR) is the customer code that links the document to
                             // the customer lookup below.
@@ -98,32 +153,8 @@ namespace DataUploader  {
                         }
                     }
                 }
-               
-                string sql = "SELECT DB2_CLIFO.CODICE, DB2_CLIFO.RAGIONESOC, DB2_CLIFO.COFI, DB2_CLIFO.TEL, '' AS CELL, 1 AS ENABLE_SMS, '' AS EMAIL,  DB2_CLIFO.INDIR1, DB2_CLIFO.CAP, DB2_CLIFO.LOCALITA, DB2_CLIFO.PROVINCIA, '' AS NoteCli FROM DB2_CLIFO WHERE DB2_CLIFO.TIPO='C' AND DB2_CLIFO.CODICE = ?;";
-                using (OdbcCommand command2 = new OdbcCommand(sql, conn))
-                {
-                    // If no document row was read, rDoc[0] is null and the lookup runs with an
-                    // empty code.
-                    command2.Parameters.AddWithValue("CODICE", rDoc[0] ?? "");
-                    using (OdbcDataReader reader2 = command2.ExecuteReader())
-                    {
-                        while (reader2.Read())
-                        {
-                            for (int i = 0; i < 12; i++)
-                            { 
-                                try
-                                {
-                                    rDoc[i] = reader2.GetString(i).Trim().Replace(" ", "+");
-                                }
-                                catch
-                                {
-                                    rDoc[i] =""; 
-                                }
-                            }
-                        }
-                    }
-                }
-                result[1] = createUrlCli(rDoc);
+
+                result[1] = urlCliente(rDoc[0]);
 
             }   
             catch (Exception)

@@ -17,8 +17,9 @@ namespace DataUploader {
                  DOC = Request.QueryString["DOC"];
                  Anno = Request.QueryString["Anno"];
             } catch { }
-            // Both the document code and the year must be given before anything is looked up.
-            if ((DOC != "") && (Anno != "")) {
+            // Both the document code and the year must be given before anything is looked up; a
+            // parameter missing from the query is null.
+            if (!string.IsNullOrEmpty(DOC) && !string.IsNullOrEmpty(Anno)) {
                 string[] listUrls = GestData.proc.getDocsUrls(DOC, Anno);
                 if (demoMode) {
                     // The query values are echoed HTML-encoded so they cannot inject markup into
