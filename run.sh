@@ -1,6 +1,7 @@
 #!/bin/bash
 # ./run.sh test   builds everything and runs all the tests (PostgreSQL, DSN, Redis, sites prepared here)
-# ./run.sh start  starts the DataUploader site with its database, DSN and the archive stand-in
+# ./run.sh start  starts the DataUploader site with its database, DSN and the archive stand-in,
+#                 and the CyraVo example with Redis
 set -e
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 RUN="$ROOT/.run"
@@ -20,6 +21,11 @@ database() {
     PGPASSWORD=sigla psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U sigla sigla32 -f "$ROOT/001_DataUploader/schema.sql"
 }
 
+redis() {
+    redis-cli -p 6390 ping > /dev/null 2>&1 || redis-server --port 6390 --bind 127.0.0.1 --daemonize yes --dir "$RUN" > /dev/null
+    until redis-cli -p 6390 ping > /dev/null 2>&1; do sleep 1; done
+}
+
 build() {
     dotnet build "$ROOT/DataUploaderCyraVo.sln" -nologo -v q
 }
@@ -28,24 +34,28 @@ sites() {
     pkill -f RemoteArchive.exe || true
     pkill -f fastcgi-mono-server4 || true
     [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
-    rm -f "$RUN/archivio.txt"
+    while pgrep -f "fastcgi-mono-server4|RemoteArchive.exe|nginx -p $ROOT/" > /dev/null; do sleep 0.5; done
+    rm -f "$RUN/archivio.txt" /tmp/dataupl-fcgi.sock /tmp/cyravo-fcgi.sock
     nohup mono "$ROOT/stubs/RemoteArchive/bin/RemoteArchive.exe" http://127.0.0.1:8090/ "$RUN/archivio.txt" > "$RUN/archive.log" 2>&1 &
-    nohup fastcgi-mono-server4 --applications=/:"$ROOT/001_DataUploader/src" --socket=tcp:127.0.0.1:9000 > "$RUN/site.log" 2>&1 &
+    nohup fastcgi-mono-server4 --applications=/:"$ROOT/001_DataUploader/src" --socket=unix:/tmp/dataupl-fcgi.sock > "$RUN/site.log" 2>&1 &
+    nohup fastcgi-mono-server4 --applications=/:"$ROOT/002_CyraVo/example" --socket=unix:/tmp/cyravo-fcgi.sock > "$RUN/example.log" 2>&1 &
     sleep 1
     nginx -p "$ROOT/" -c "$ROOT/nginx.conf"
     # the first request compiles the pages
     for i in $(seq 1 60); do curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx && break; sleep 2; done
+    for i in $(seq 1 60); do curl -sf -o /dev/null http://127.0.0.1:8081/Default.aspx && break; sleep 2; done
 }
 
 case "$1" in
 test)
-    database; build; sites
+    database; redis; build; sites
     XUNIT=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
     mono "$XUNIT" "$ROOT/tests/bin/Tests.dll" -parallel none -noshadow 2>&1 | tee "$RUN/tests.log"
     ;;
 start)
-    database; build; sites
+    database; redis; build; sites
     echo "DataUploader: http://127.0.0.1:8080/Default.aspx"
+    echo "CyraVo example: http://127.0.0.1:8081/Default.aspx"
     ;;
 *)
     echo "usage: $0 test|start"; exit 2;;
