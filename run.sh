@@ -14,11 +14,16 @@ psql_admin() { su postgres -c "psql -q -v ON_ERROR_STOP=1 $*"; }
 database() {
     pg_ctlcluster 15 main start 2>/dev/null || true
     until su postgres -c "pg_isready -q -h 127.0.0.1"; do sleep 1; done
-    psql_admin "-c \"DROP DATABASE IF EXISTS sigla32\""
+    psql_admin "-c \"DROP DATABASE IF EXISTS sigla32 WITH (FORCE)\""
     psql_admin "-c \"DROP ROLE IF EXISTS sigla\""
     psql_admin "-c \"CREATE ROLE sigla LOGIN PASSWORD 'sigla'\""
     psql_admin "-c \"CREATE DATABASE sigla32 OWNER sigla\""
     PGPASSWORD=sigla psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U sigla sigla32 -f "$ROOT/001_DataUploader/schema.sql"
+    psql_admin "-c \"DROP DATABASE IF EXISTS cyravo WITH (FORCE)\""
+    psql_admin "-c \"DROP ROLE IF EXISTS cyravo\""
+    psql_admin "-c \"CREATE ROLE cyravo LOGIN PASSWORD 'cyravo'\""
+    psql_admin "-c \"CREATE DATABASE cyravo OWNER cyravo\""
+    PGPASSWORD=cyravo psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U cyravo cyravo -f "$ROOT/002_CyraVo/schema.sql"
 }
 
 redis() {
