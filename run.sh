@@ -5,6 +5,7 @@
 set -e
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 RUN="$ROOT/.run"
+cd "$ROOT"
 mkdir -p "$RUN"
 export ODBCINI="$ROOT/001_DataUploader/odbc.ini"
 export MONO_IOMAP=all

@@ -45,7 +45,7 @@ public static class Helpers
     /// <summary>A request with a session, as a page has it; cookies are "name=value".</summary>
     public static HttpContext Context(string url = "http://localhost/Default.aspx", params string[] cookies)
     {
-        HttpRequest request = new HttpRequest("", url, "");
+        HttpRequest request = new HttpRequest("", url, url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "");
         foreach (string c in cookies)
             request.Cookies.Add(new HttpCookie(c.Split('=')[0], c.Substring(c.IndexOf('=') + 1)));
         var ctx = new HttpContext(request, new HttpResponse(new StringWriter()));

@@ -73,15 +73,15 @@ namespace CyraVo.DataLayer_AnagGenTableAdapters
 {
     public class CDCTableAdapter : TableAdapterBase { }
 
-    public class DIRITTITableAdapter : TableAdapterBase { }
+    public class DIRITTITableAdapter : DS_AuthTableAdapters.DIRITTITableAdapter { }
 
-    public class FUNZIONETableAdapter : TableAdapterBase { }
+    public class FUNZIONETableAdapter : DS_AuthTableAdapters.FUNZIONETableAdapter { }
 
     public class LogUpdateDbTableAdapter : TableAdapterBase { }
 
-    public class PermessiTableAdapter : TableAdapterBase { }
+    public class PermessiTableAdapter : DS_AuthTableAdapters.PermessiTableAdapter { }
 
-    public class Permessi2FunzioneTableAdapter : TableAdapterBase { }
+    public class Permessi2FunzioneTableAdapter : DS_AuthTableAdapters.Permessi2FunzioneTableAdapter { }
 
     public class UserDataTableAdapter : TableAdapterBase { }
 
@@ -92,7 +92,7 @@ namespace CyraVo.DataLayer_AnagGenTableAdapters
 
 namespace CyraVo.DS_devicesTableAdapters
 {
-    public class AnagDevicesTableAdapter : TableAdapterBase { }
+    public class AnagDevicesTableAdapter : DS_AuthTableAdapters.AnagDevicesTableAdapter { }
 }
 
 namespace CyraVo.DS_BillingTableAdapters
