@@ -1,5 +1,3 @@
-using CyraVo.Data.SQLServer;
-using CyraVo.Logger;
 using System;
 using System.Data.SqlClient;
 
@@ -116,6 +114,21 @@ namespace CyraVo
     public bool checkDbExisting(string dbname, string connectionString)
     {
       bool flag = false;
+      try
+      {
+        using (SqlConnection sqlConn = new SqlConnection(connectionString))
+        using (SqlCommand sqlCommand = new SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name = @name", sqlConn))
+        {
+          sqlCommand.Parameters.AddWithValue("@name", dbname);
+          sqlConn.Open();
+          flag = Convert.ToInt32(sqlCommand.ExecuteScalar()) > 0;
+        }
+      }
+      catch (Exception ex)
+      {
+        string format = string.Format("Errore durante la verifica del DB {0}, errore \n\r {1}", (object) dbname, (object) ex);
+        logger.lg.scriviLog(format, tipoLog.EXCEPTION);
+      }
       return flag;
     }
 
@@ -123,6 +136,22 @@ namespace CyraVo
     public bool createDb(string dbname, string connectionString)
     {
       bool flag = false;
+      try
+      {
+        // il nome va tra parentesi quadre come identificatore, con le "]" raddoppiate
+        using (SqlConnection sqlConn = new SqlConnection(connectionString))
+        using (SqlCommand sqlCommand = new SqlCommand(string.Format("CREATE DATABASE [{0}]", (object) dbname.Replace("]", "]]")), sqlConn))
+        {
+          sqlConn.Open();
+          sqlCommand.ExecuteNonQuery();
+          flag = true;
+        }
+      }
+      catch (Exception ex)
+      {
+        string format = string.Format("Errore durante la creazione del DB {0}, errore \n\r {1}", (object) dbname, (object) ex);
+        logger.lg.scriviLog(format, tipoLog.EXCEPTION);
+      }
       return flag;
     }
   }
