@@ -1,5 +1,4 @@
 using System;
-using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -12,17 +11,7 @@ public class CyraVoAuthTests
 {
     static devicesAuthProxy auth => devicesAuthProxy.stObj;
 
-    static object sql(string query, params object[] valori)
-    {
-        using (OdbcConnection conn = new OdbcConnection(ML.CRS("DevicesAuthConnectionString")))
-        {
-            conn.Open();
-            OdbcCommand cmd = new OdbcCommand(query, conn);
-            foreach (object v in valori)
-                cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, v);
-            return cmd.ExecuteScalar();
-        }
-    }
+    static object sql(string query, params object[] valori) => Helpers.Sql(ML.CRS("DevicesAuthConnectionString"), query, valori);
 
     /// <summary>A user of the test's own, with the rights of the sample user; its key is "K-" + email.</summary>
     static string utente(int numAuth, string lingua = "IT", bool chiaro = false)

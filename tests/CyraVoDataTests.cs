@@ -1,5 +1,4 @@
 using System;
-using System.Data.Odbc;
 using System.Linq;
 using System.Threading;
 using CyraVo;
@@ -10,16 +9,8 @@ public class CyraVoDataTests
 {
     static string nuovo(string pre) => pre + Guid.NewGuid().ToString("N").Substring(0, 10);
 
-    static int contaRecords(string filtro)
-    {
-        using (OdbcConnection conn = new OdbcConnection(ML.CRS("LoggingConnectionString")))
-        {
-            conn.Open();
-            OdbcCommand cmd = new OdbcCommand("SELECT count(*) FROM T_logRecords WHERE filtro = ?", conn);
-            cmd.Parameters.AddWithValue("f", filtro);
-            return Convert.ToInt32(cmd.ExecuteScalar());
-        }
-    }
+    static int contaRecords(string filtro) =>
+        Convert.ToInt32(Helpers.Sql(ML.CRS("LoggingConnectionString"), "SELECT count(*) FROM T_logRecords WHERE filtro = ?", filtro));
 
     [Fact]
     public void log2note_records_events_and_ties_them_to_notes()

@@ -146,7 +146,7 @@ public class CyraVoSharedTests
     {
         Assert.Equal("CyraVoTest:COUNT:wh:1", ML.redHash("COUNT:wh:1"));
         Assert.Equal("CyraVoTest:COUNT:wh:1", ML.redHash("CyraVoTest:COUNT:wh:1"));
-        var db = ConnectionMultiplexer.Connect("127.0.0.1:6390").GetDatabase();
+        var db = ConnectionMultiplexer.Connect(ML.CRS("RedisServer")).GetDatabase();
         foreach (var k in ML.redGetKeys("COUNT:*")) db.KeyDelete(k);
         db.StringSet("CyraVoTest:COUNT:wh:800x600", "3");
         db.StringSet("CyraVoTest:COUNT:wh:1920x1080", "7");

@@ -1,8 +1,6 @@
 using System;
-using System.Data.Odbc;
 using System.IO;
 using System.Linq;
-using System.Net;
 using DataUploader;
 using Xunit;
 
@@ -84,23 +82,19 @@ public class DataUploaderSiteTests
         Assert.Equal("1004", Helpers.Get("http://127.0.0.1:8090/docs"));
         Assert.Contains("ultimo NUMERO: 1004<br/>001) <br/>", Helpers.Get(site + "FullSync.aspx?DemoMode=true"));
 
-        using (OdbcConnection conn = new OdbcConnection("Dsn=DB_Sigla32"))
+        Helpers.Sql("Dsn=DB_Sigla32", "INSERT INTO DB2_TESDOCUM (TIPOPROTOC, NUMERO, ESERPROTOC, NUMEPROTOC, CLI_FOR) VALUES ('FT', 1005, 2025, 2, 'C002')");
+        try
         {
-            conn.Open();
-            new OdbcCommand("INSERT INTO DB2_TESDOCUM (TIPOPROTOC, NUMERO, ESERPROTOC, NUMEPROTOC, CLI_FOR) VALUES ('FT', 1005, 2025, 2, 'C002')", conn).ExecuteNonQuery();
-            try
-            {
-                int before = received().Length;
-                Helpers.Get(site + "FullSync.aspx");
-                string[] sent = received().Skip(before).ToArray();
-                Assert.Equal(2, sent.Length);
-                Assert.StartsWith("DOC\tTIPOPROTOC=FT&NUMERO=1005&", sent[0]);
-                Assert.StartsWith("CLI\tCodCliente=C002&", sent[1]);
-            }
-            finally
-            {
-                new OdbcCommand("DELETE FROM DB2_TESDOCUM WHERE NUMERO = 1005", conn).ExecuteNonQuery();
-            }
+            int before = received().Length;
+            Helpers.Get(site + "FullSync.aspx");
+            string[] sent = received().Skip(before).ToArray();
+            Assert.Equal(2, sent.Length);
+            Assert.StartsWith("DOC\tTIPOPROTOC=FT&NUMERO=1005&", sent[0]);
+            Assert.StartsWith("CLI\tCodCliente=C002&", sent[1]);
+        }
+        finally
+        {
+            Helpers.Sql("Dsn=DB_Sigla32", "DELETE FROM DB2_TESDOCUM WHERE NUMERO = 1005");
         }
     }
 }

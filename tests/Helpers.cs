@@ -1,9 +1,9 @@
 using System;
 using System.Configuration;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.SessionState;
@@ -15,10 +15,19 @@ public static class Helpers
 
     static string find(string dir) => File.Exists(Path.Combine(dir, "DataUploaderCyraVo.sln")) ? dir : find(Path.GetDirectoryName(dir));
 
-    public static string Get(string url)
+    public static string Get(string url) => new Browser().Get(url);
+
+    /// <summary>Runs one statement on that ODBC connection and gives its first value.</summary>
+    public static object Sql(string connectionString, string query, params object[] valori)
     {
-        using (WebClient client = new WebClient { Encoding = Encoding.UTF8 })
-            return client.DownloadString(url);
+        using (OdbcConnection conn = new OdbcConnection(connectionString))
+        {
+            conn.Open();
+            OdbcCommand cmd = new OdbcCommand(query, conn);
+            foreach (object v in valori)
+                cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, v);
+            return cmd.ExecuteScalar();
+        }
     }
 
     /// <summary>The lines the tests' own log file got while action ran.</summary>
