@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using DataUploader;
 using Xunit;
 
@@ -52,10 +53,13 @@ public class DataUploaderSiteTests
     static string[] received() => File.Exists(archivio) ? File.ReadAllLines(archivio) : new string[0];
 
     [Fact]
-    public void pages_open()
+    public void pages_open_and_the_demo_link_finds_its_document()
     {
         Assert.Contains("DataUploader", Helpers.Get(site + "Default.aspx"));
-        Assert.Contains("SyncDoc.aspx", Helpers.Get(site + "DemoPage.aspx"));
+        string link = Regex.Match(Helpers.Get(site + "DemoPage.aspx"), "href=\"(SyncDoc.aspx[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
+        string demo = Helpers.Get(site + link);
+        Assert.Contains("001) http://127.0.0.1:8090/docs?TIPOPROTOC=FT&amp;NUMERO=1001&amp;", demo);
+        Assert.Contains("<br/>002) http://127.0.0.1:8090/clienti?CodCliente=C001&amp;RagSoc=Rossi+Mario+srl&amp;", demo);
     }
 
     [Fact]
