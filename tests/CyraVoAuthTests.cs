@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Web;
 using CyraVo;
 using CyraVo.memLayer;
@@ -47,6 +48,7 @@ public class CyraVoAuthTests
         Assert.True(auth.checkUserEmail(u));
         Assert.False(auth.checkUserEmail("nessuno@test.it"));
         Assert.True(auth.userIsKnown(u));
+        Parallel.For(0, 40, i => Assert.True(auth.userIsKnown(u)));   // concurrent requests
         Assert.False(auth.userIsKnown("nessuno@test.it"));
         Assert.True(auth.checkUserEmailAK(u, "K-" + u));
         Assert.False(auth.checkUserEmailAK(u, "K-" + p));
@@ -73,12 +75,12 @@ public class CyraVoAuthTests
         Assert.Null(posta(v));
 
         auth.sendEmailResetHashPassword(u, "hash123", "CyraVo");
-        Assert.Contains($"/resetPassword?hash={HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("hash123"))}&email={u}\"", posta(u));
+        Assert.Contains($"/resetPassword?hash={HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("hash123"))}&email={HttpUtility.UrlEncode(u)}\"", posta(u));
         auth.sendEmailAuthKey(u, "K-" + u, "CyraVo");
         Assert.Contains("Subject: AUTH access to CyraVo", posta(u));
-        Assert.Contains($"<a href=\"http://127.0.0.1:8081/jumper?UserAuthkey={HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("K-" + u))}&USER_NAME={u}\">", posta(u));
+        Assert.Contains($"<a href=\"http://127.0.0.1:8081/jumper?UserAuthkey={HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("K-" + u))}&USER_NAME={HttpUtility.UrlEncode(u)}\">", posta(u));
         auth.sendEmailAuthKey(u, "K-" + u, "Sito", "oggetto", "{0}|{1}|{2}|{3}");
-        Assert.Contains($"\n\nhttp://127.0.0.1:8081|{HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("K-" + u))}|{u}|Sito", posta(u).Replace("\r", ""));
+        Assert.Contains($"\n\nhttp://127.0.0.1:8081|{HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("K-" + u))}|{HttpUtility.UrlEncode(u)}|Sito", posta(u).Replace("\r", ""));
     }
 
     [Fact]
@@ -150,6 +152,8 @@ public class CyraVoAuthTests
                 Assert.False(auth.isPageWriteEnabled("O'Brien"));
                 Assert.True(auth.isPageSafe("WIP.aspx"));
                 Assert.False(auth.isPageSafe("Clienti.aspx"));
+                Assert.False(auth.isPageSafe("P.aspx"));
+                Assert.False(auth.isPageSafe(""));
                 Assert.True(auth.userHasRight("ANAG"));
                 Assert.False(auth.userHasRight("ADMIN"));
                 Assert.False(auth.userHasRight("O'X"));
@@ -161,6 +165,9 @@ public class CyraVoAuthTests
                 Assert.StartsWith("<mainMenu><menu title=\"Master data\" description=\"Master data\" url=\"~/Anagrafiche.aspx\"><voce title=\"Clienti\"", auth.mappaSito);
                 Assert.Equal("Users", auth.traduci("Utenti"));
                 Assert.Equal("--", auth.traduci(null));
+                sql("DELETE FROM DIRITTI WHERE USER_NAME = ?", u);
+                auth.ricaricaMappaSito();
+                Assert.False(auth.isPageWriteEnabled("Clienti"));
 
                 devicesAuthProxy.pagCorrente = "B.aspx";
                 devicesAuthProxy.pagPrecedente = "A.aspx";

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using CyraVo;
 using CyraVo.memLayer;
 using Xunit;
@@ -22,6 +23,7 @@ public class CyraVoDataTests
         int nota = l.insNota("mario", "nota di prova", "42", f);
         Assert.True(nota > 0);
         Assert.Equal(2, l.tabLogEventi(f).Count);
+        Parallel.For(0, 40, i => Assert.Equal(2, log2note.l2n.tabLogEventi(f).Count));   // concurrent requests
         Assert.Contains(l.tabLogEventi(), r => (string)r["filtro"] == f);
 
         l.associaLastEvento2Nota(f, nota);

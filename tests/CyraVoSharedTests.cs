@@ -176,6 +176,7 @@ public class CyraVoSharedTests
     {
         Assert.Contains("Drive /", Diagnostica.diskUsage);
         Assert.Contains("Number of interfaces", Diagnostica.networkInterfaces);
+        Assert.Contains("  IPv4 address ............................ : 127.0.0.1", Diagnostica.networkInterfaces);
         Assert.All(Diagnostica.serialPorts.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries), l => Assert.StartsWith("Serial port: ", l));
         Assert.Contains("Success!", Diagnostica.pingIp("127.0.0.1"));
         Assert.Contains("DataUploader", Diagnostica.getPageContent("http://127.0.0.1:8080/Default.aspx"));

@@ -41,14 +41,14 @@ public class DbUpdateManagerTests
     }
 
     [Fact]
-    public void updateDbToRev_runs_the_revision_files_in_order()
+    public void updateDbToRev_starts_at_revFrom_and_stops_at_a_failed_revision()
     {
         string dir = cartella();
         foreach (int rev in new[] { 1, 2, 3, 4 })
             File.WriteAllText(Path.Combine(dir, $"anag_{rev}.sql"), "SELECT 1\r\nGO\r\n");
         dbUpdateManager man = new dbUpdateManager(nessunServer, dir, "{0}_{1}.sql");
-        string[] log = Helpers.LogOf(() => man.updateDbToRev("anag", 2, 4, 5));
-        Assert.Equal(new[] { "anag_2.sql", "anag_3.sql", "anag_4.sql" },
+        string[] log = Helpers.LogOf(() => Assert.False(man.updateDbToRev("anag", 2, 4, 5)));
+        Assert.Equal(new[] { "anag_2.sql" },
             log.Select(l => Regex.Match(l, "Errore durante l'esecuzione SQL (\\S+\\.sql)").Groups[1].Value).Where(f => f != ""));
         Assert.Empty(Helpers.LogOf(() => man.updateDbToRev("anag", 3, 2, 5)).Where(l => l.Contains(".sql")));
     }

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Management;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
 
 namespace CyraVo
@@ -113,13 +115,13 @@ namespace CyraVo
                         {
                             versions = "IPv4";
                             IPInterfaceProperties ipProperties = adapter.GetIPProperties();
-                            IPAddressCollection dnsAddresses = ipProperties.DhcpServerAddresses;
-                            if (dnsAddresses.Count > 0)
+                            List<IPAddress> v4Addresses = ipProperties.UnicastAddresses.Select(u => u.Address).Where(a => a.AddressFamily == AddressFamily.InterNetwork).ToList();
+                            if (v4Addresses.Count > 0)
                             {
                                 Console.WriteLine(adapter.Description);
-                                foreach (IPAddress dns in dnsAddresses)
+                                foreach (IPAddress v4 in v4Addresses)
                                 {
-                                    tempString += CyravoStrings.addLine(string.Format("  IPv4 address ............................ : {0}", dns));
+                                    tempString += CyravoStrings.addLine(string.Format("  IPv4 address ............................ : {0}", v4));
                                 }
                             }
                         }
@@ -257,14 +259,16 @@ namespace CyraVo
             // Exceptions from Send are not caught here and reach the caller. A reply with any
             // status other than Success leaves only the header line in the result.
             PingReply replyV4 = pingSender.Send(target, timeout_ping, bufferV4, v4Options);
+            pingSender.Dispose();
 
             if (replyV4.Status == IPStatus.Success)
             {
                 retVal += CyravoStrings.addLine($"Success!");
                 retVal += CyravoStrings.addLine($" Address: {replyV4.Address.ToString()}");
                 retVal += CyravoStrings.addLine($" RoundTrip time: {replyV4.RoundtripTime} ms");
-                retVal += CyravoStrings.addLine($" Time to live: {replyV4.Options.Ttl}");
-                retVal += CyravoStrings.addLine($" Don't fragment: {replyV4.Options.DontFragment}");
+                // Options is null for an IPv6 reply
+                retVal += CyravoStrings.addLine($" Time to live: {replyV4.Options?.Ttl}");
+                retVal += CyravoStrings.addLine($" Don't fragment: {replyV4.Options?.DontFragment}");
                 retVal += CyravoStrings.addLine($" Buffer size: {replyV4.Buffer.Length}");
             }
 

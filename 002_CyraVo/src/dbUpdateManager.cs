@@ -40,9 +40,10 @@ namespace CyraVo
       bool flag = false;
       this.conn = new SqlConnection(this._connString);
       fileMover.obj.setDirectory(this._sqlScriptDir);
-      // Removes every "???" sequence from the script text before it is split. The file is read
-      // before the try, so a read failure propagates to the caller and is not logged here.
-      string s = fileMover.obj.scaricaFileString(nomeFile).Replace("???", "");
+      // Removes every "???" sequence from the script text before it is split, and ends it with a
+      // CRLF so that a last "GO" line ends its batch. The file is read before the try, so a read
+      // failure propagates to the caller and is not logged here.
+      string s = fileMover.obj.scaricaFileString(nomeFile).Replace("???", "") + "\r\n";
       try
       {
         this.conn.Open();
@@ -50,8 +51,8 @@ namespace CyraVo
         logger.lg.scriviLog(format1, tipoLog.INFO);
         DateTime time1 = DateTime.Now;
         SqlCommand sqlCommand = this.conn.CreateCommand();
-        // Only "GO" followed by CRLF ends a batch, and only text before the last such separator is
-        // run. Any tail after it, or a whole file with no separator, is never executed.
+        // Only "GO" followed by CRLF ends a batch; the text after the last separator (or a whole
+        // file with no separator) is run as the last batch, unless it is blank.
         for (int startIndex = s.IndexOf("GO\r\n"); startIndex != -1; startIndex = s.IndexOf("GO\r\n"))
         {
           string str = s.Substring(0, startIndex);
@@ -62,6 +63,12 @@ namespace CyraVo
           sqlCommand.CommandTimeout = timeout;
           // A failing batch stops the file; batches already run stay applied, the error is logged
           // and false is returned.
+          sqlCommand.ExecuteNonQuery();
+        }
+        if (s.Trim() != "")
+        {
+          sqlCommand.CommandText = s;
+          sqlCommand.CommandTimeout = timeout;
           sqlCommand.ExecuteNonQuery();
         }
         double totalMilliseconds = DateTime.Now.Subtract(time1).TotalMilliseconds;
@@ -99,13 +106,12 @@ namespace CyraVo
     /// <param name="timeout">Timeout applicato ad ogni esecuzione di comando</param>
     public bool updateDbToRev(string nomeDB, int revFrom, int revTo, int timeout)
     {
-      bool flag = false;
+      bool flag = true;
       // Runs revFrom through revTo inclusive; nothing runs when revFrom is greater than revTo.
-      for (int rev = revFrom; rev < revTo + 1; rev++)
+      for (int rev = revFrom; flag && rev < revTo + 1; rev++)
       {
-        // The result of each script is ignored, so a failed revision does not stop later revisions
-        // from running.
-        this.execSql(string.Format(this._sqlFileFormat, (object) nomeDB, (object) rev), timeout);
+        // A failed revision stops the later ones, and false is returned.
+        flag = this.execSql(string.Format(this._sqlFileFormat, (object) nomeDB, (object) rev), timeout);
       }
       return flag;
     }

@@ -71,9 +71,11 @@ namespace CyraVo {
         // riferimento oggetto statico
 
         /// <summary>
-        /// Riferimento all'oggetto statico di questa classe
+        /// Riferimento all'oggetto statico di questa classe, uno per thread: le richieste concorrenti non condividono table adapter e connessioni
         /// </summary>
-        public static log2note l2n = new log2note();
+        public static log2note l2n => _l2n ?? (_l2n = new log2note());
+        [ThreadStatic]
+        private static log2note _l2n;
 
         /// <summary>
         /// Tabella eventi totale
