@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using DataUploader;
 using Xunit;
 
@@ -15,6 +16,21 @@ public class GestDataTests
         Assert.Contains("&NUMEDOCRIF=ORD+7&", urls[0]);
         Assert.Contains("&DATARIFERI=&", urls[0]);   // NULL column
         Assert.Equal("http://127.0.0.1:8090/clienti?CodCliente=C001&RagSoc=Rossi+Mario+srl&CodFis=RSSMRA70A01F205X&Tel=02+1234567&Cell=&EnableSMS=1&Email=&Indir=Via+Roma+1&Cap=20100&Localita=Milano&Prov=MI&Note=", urls[1]);
+        Parallel.For(0, 40, i => Assert.Equal(urls, GestData.proc.getDocsUrls("FT1", "2024")));   // concurrent requests
+
+        Helpers.Sql("Dsn=DB_Sigla32", "INSERT INTO DB2_CLIFO (TIPO, CODICE, RAGIONESOC) VALUES ('C', 'C&1', 'Neri & Figli #1 100%')");
+        Helpers.Sql("Dsn=DB_Sigla32", "INSERT INTO DB2_TESDOCUM (TIPOPROTOC, NUMERO, ESERPROTOC, NUMEPROTOC, CLI_FOR) VALUES ('FT', 999, 2023, 9, 'C&1')");
+        try
+        {
+            urls = GestData.proc.getDocsUrls("FT9", "2023");
+            Assert.Contains("&CLI_FOR=C%261&", urls[0]);
+            Assert.StartsWith("http://127.0.0.1:8090/clienti?CodCliente=C%261&RagSoc=Neri+%26+Figli+%231+100%25&", urls[1]);
+        }
+        finally
+        {
+            Helpers.Sql("Dsn=DB_Sigla32", "DELETE FROM DB2_TESDOCUM WHERE NUMERO = 999");
+            Helpers.Sql("Dsn=DB_Sigla32", "DELETE FROM DB2_CLIFO WHERE CODICE = 'C&1'");
+        }
     }
 
     [Fact]

@@ -2,13 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Configuration;
+using System.Web;
 
 namespace DataUploader  { 
     /// <summary>
-    /// A single shared instance, proc, holds one ODBC connection that every page request uses.
+    /// The instance proc, one per thread, holds the ODBC connection that the page requests of
+    /// that thread use, so concurrent requests never share a connection.
     /// </summary>
     public class GestData {
-        public static GestData proc = new GestData();
+        public static GestData proc => _proc ?? (_proc = new GestData());
+        [ThreadStatic]
+        private static GestData _proc;
         protected OdbcConnection conn;
 
         protected GestData() {
@@ -77,10 +81,8 @@ namespace DataUploader  {
             { 
                 try
                 {
-                    // Spaces become '+', so they stay spaces once they are placed
-                    // in the query string. A NULL column throws in GetString and
-                    // becomes "".
-                    riga[i] = reader.GetString(i).Trim().Replace(" ", "+");
+                    // A NULL column throws in GetString and becomes "".
+                    riga[i] = reader.GetString(i).Trim();
                 }
                 catch
                 {
@@ -172,13 +174,15 @@ namespace DataUploader  {
 
 
         /// <summary>
-        /// It needs at least 19 entries; otherwise Format throws and "" is returned.
+        /// It needs at least 19 entries; otherwise Format throws and "" is returned. The values
+        /// are URL-encoded, so a space becomes '+' and '&', '#' or '%' stay in their field.
         /// </summary>
         protected string createUrlDoc(string[] rDoc) {
 
             string result = "";
             try
             {
+                rDoc = Array.ConvertAll(rDoc, HttpUtility.UrlEncode);
                 result = string.Format("{0}?TIPOPROTOC={1}&NUMERO={2}&ESERPROTOC={3}&NUMEPROTOC={4}&DATAPROTOC={5}&ESERRIFERI={6}&NUMERIFERI={7}&TIPORIFERI={8}&DATARIFERI={9}&NUMEDOCRIF={10}&DATADOCRIF={11}&ESERCOLLEG={12}&CLI_FOR={13}&DESTINATAR={14}&RGSOC_DEST={15}&INDIR_DEST={16}&LOCAL_DEST={17}&CAP_DEST={18}&ULT_AGG={19}",
                     ConfigurationManager.AppSettings["remoteDocUrl"],
                     rDoc[0],rDoc[1],rDoc[2],rDoc[3],rDoc[4],rDoc[5],rDoc[6],
@@ -191,13 +195,14 @@ namespace DataUploader  {
         }
 
         /// <summary>
-        /// It needs at least 12 entries; otherwise "" is returned.
+        /// It needs at least 12 entries; otherwise "" is returned. The values are URL-encoded.
         /// </summary>
         protected string createUrlCli(string[] rCli)
         {
             string result = "";
             try
             { 
+                rCli = Array.ConvertAll(rCli, HttpUtility.UrlEncode);
                 result = string.Format("{0}?CodCliente={1}&RagSoc={2}&CodFis={3}&Tel={4}&Cell={5}&EnableSMS={6}&Email={7}&Indir={8}&Cap={9}&Localita={10}&Prov={11}&Note={12}",
                     ConfigurationManager.AppSettings["remoteCliUrl"],
                     rCli[0],rCli[1],rCli[2],rCli[3], rCli[4], rCli[5], rCli[6],
