@@ -993,7 +993,7 @@ namespace CyraVo
             // se ho aggiunto roba elimino le ultime 2...
             if (QRY_PMS == " COD_PERMESSO IN  (")
             {
-                QRY_PMS += "'PermessiNonTrovati', ";
+                QRY_PMS += "'PermessiNonTrovati' ";
             }
             QRY_PMS = QRY_PMS.Remove(QRY_PMS.Length - 2);
             QRY_PMS += ") ";
