@@ -37,49 +37,46 @@ namespace CyraVo
     /// <param name="timeout">Timeout</param>
     public bool execSql(string nomeFile, int timeout)
     {
-      bool flag = false;
+      bool fatto = false;
       this.conn = new SqlConnection(this._connString);
       fileMover.obj.setDirectory(this._sqlScriptDir);
       // Removes every "???" sequence from the script text before it is split, and ends it with a
       // CRLF so that a last "GO" line ends its batch. The file is read before the try, so a read
       // failure propagates to the caller and is not logged here.
-      string s = fileMover.obj.scaricaFileString(nomeFile).Replace("???", "") + "\r\n";
+      string script = fileMover.obj.scaricaFileString(nomeFile).Replace("???", "") + "\r\n";
       try
       {
         this.conn.Open();
-        string format1 = string.Format("Inizio esecuzione comandl SQL del file {0}", (object) nomeFile);
-        logger.lg.scriviLog(format1, tipoLog.INFO);
-        DateTime time1 = DateTime.Now;
+        logger.lg.scriviLog(string.Format("Inizio esecuzione comandl SQL del file {0}", nomeFile), tipoLog.INFO);
+        DateTime inizio = DateTime.Now;
         SqlCommand sqlCommand = this.conn.CreateCommand();
         // Only "GO" followed by CRLF ends a batch; the text after the last separator (or a whole
         // file with no separator) is run as the last batch, unless it is blank.
-        for (int startIndex = s.IndexOf("GO\r\n"); startIndex != -1; startIndex = s.IndexOf("GO\r\n"))
+        for (int posGo = script.IndexOf("GO\r\n"); posGo != -1; posGo = script.IndexOf("GO\r\n"))
         {
-          string str = s.Substring(0, startIndex);
+          string batch = script.Substring(0, posGo);
           // Skips the two letters "GO" and keeps the CRLF, so the next batch starts with a line
           // break. Example: "A\r\nGO\r\nB" runs "A\r\n" and leaves "\r\nB".
-          s = s.Substring(startIndex + 2, s.Length - startIndex - 2);
-          sqlCommand.CommandText = str;
+          script = script.Substring(posGo + 2, script.Length - posGo - 2);
+          sqlCommand.CommandText = batch;
           sqlCommand.CommandTimeout = timeout;
           // A failing batch stops the file; batches already run stay applied, the error is logged
           // and false is returned.
           sqlCommand.ExecuteNonQuery();
         }
-        if (s.Trim() != "")
+        if (script.Trim() != "")
         {
-          sqlCommand.CommandText = s;
+          sqlCommand.CommandText = script;
           sqlCommand.CommandTimeout = timeout;
           sqlCommand.ExecuteNonQuery();
         }
-        double totalMilliseconds = DateTime.Now.Subtract(time1).TotalMilliseconds;
-        string format2 = string.Format("Completata esecuzione SQL {0} in {1} msec", (object) nomeFile, (object) totalMilliseconds);
-        logger.lg.scriviLog(format2, tipoLog.INFO);
-        flag = true;
+        double totalMilliseconds = DateTime.Now.Subtract(inizio).TotalMilliseconds;
+        logger.lg.scriviLog(string.Format("Completata esecuzione SQL {0} in {1} msec", nomeFile, totalMilliseconds), tipoLog.INFO);
+        fatto = true;
       }
       catch (Exception ex)
       {
-        string format = string.Format("Errore durante l'esecuzione SQL {0}, errore \n\r {1}", (object) nomeFile, (object) ex);
-        logger.lg.scriviLog(format, tipoLog.EXCEPTION);
+        logger.lg.scriviLog(string.Format("Errore durante l'esecuzione SQL {0}, errore \n\r {1}", nomeFile, ex), tipoLog.EXCEPTION);
       }
       finally
       {
@@ -92,12 +89,11 @@ namespace CyraVo
           }
           catch (Exception ex)
           {
-            string format = string.Format("Errore durante la chiusura della connessione, errore:\n\r {0}", (object) ex);
-            logger.lg.scriviLog(format, tipoLog.EXCEPTION);
+            logger.lg.scriviLog(string.Format("Errore durante la chiusura della connessione, errore:\n\r {0}", ex), tipoLog.EXCEPTION);
           }
         }
       }
-      return flag;
+      return fatto;
     }
 
     /// <summary>
@@ -106,20 +102,20 @@ namespace CyraVo
     /// <param name="timeout">Timeout applicato ad ogni esecuzione di comando</param>
     public bool updateDbToRev(string nomeDB, int revFrom, int revTo, int timeout)
     {
-      bool flag = true;
+      bool fatto = true;
       // Runs revFrom through revTo inclusive; nothing runs when revFrom is greater than revTo.
-      for (int rev = revFrom; flag && rev < revTo + 1; rev++)
+      for (int rev = revFrom; fatto && rev < revTo + 1; rev++)
       {
         // A failed revision stops the later ones, and false is returned.
-        flag = this.execSql(string.Format(this._sqlFileFormat, (object) nomeDB, (object) rev), timeout);
+        fatto = this.execSql(string.Format(this._sqlFileFormat, nomeDB, rev), timeout);
       }
-      return flag;
+      return fatto;
     }
 
     /// <summary>verifica l'esistenza di un db</summary>
     public bool checkDbExisting(string dbname, string connectionString)
     {
-      bool flag = false;
+      bool esiste = false;
       try
       {
         using (SqlConnection sqlConn = new SqlConnection(connectionString))
@@ -127,38 +123,36 @@ namespace CyraVo
         {
           sqlCommand.Parameters.AddWithValue("@name", dbname);
           sqlConn.Open();
-          flag = Convert.ToInt32(sqlCommand.ExecuteScalar()) > 0;
+          esiste = Convert.ToInt32(sqlCommand.ExecuteScalar()) > 0;
         }
       }
       catch (Exception ex)
       {
-        string format = string.Format("Errore durante la verifica del DB {0}, errore \n\r {1}", (object) dbname, (object) ex);
-        logger.lg.scriviLog(format, tipoLog.EXCEPTION);
+        logger.lg.scriviLog(string.Format("Errore durante la verifica del DB {0}, errore \n\r {1}", dbname, ex), tipoLog.EXCEPTION);
       }
-      return flag;
+      return esiste;
     }
 
     /// <summary>crea il database</summary>
     public bool createDb(string dbname, string connectionString)
     {
-      bool flag = false;
+      bool fatto = false;
       try
       {
         // il nome va tra parentesi quadre come identificatore, con le "]" raddoppiate
         using (SqlConnection sqlConn = new SqlConnection(connectionString))
-        using (SqlCommand sqlCommand = new SqlCommand(string.Format("CREATE DATABASE [{0}]", (object) dbname.Replace("]", "]]")), sqlConn))
+        using (SqlCommand sqlCommand = new SqlCommand(string.Format("CREATE DATABASE [{0}]", dbname.Replace("]", "]]")), sqlConn))
         {
           sqlConn.Open();
           sqlCommand.ExecuteNonQuery();
-          flag = true;
+          fatto = true;
         }
       }
       catch (Exception ex)
       {
-        string format = string.Format("Errore durante la creazione del DB {0}, errore \n\r {1}", (object) dbname, (object) ex);
-        logger.lg.scriviLog(format, tipoLog.EXCEPTION);
+        logger.lg.scriviLog(string.Format("Errore durante la creazione del DB {0}, errore \n\r {1}", dbname, ex), tipoLog.EXCEPTION);
       }
-      return flag;
+      return fatto;
     }
   }
 }
