@@ -40,7 +40,7 @@ namespace DataUploader {
                 // not stop the rest.
                 for (int i = 0; i < listUrls.Length; i++) {
                     try {
-                        result = client.DownloadString(listUrls[i]);
+                        client.DownloadString(listUrls[i]);
                     } catch { }
                 }
             }

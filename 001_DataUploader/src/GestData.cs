@@ -22,8 +22,7 @@ namespace DataUploader  {
         private void setupConnString()
         {
             conn = new OdbcConnection();
-            String connectionString = "Dsn=DB_Sigla32;Initial Catalog=DB2_TESDOCUM;";
-            conn.ConnectionString = connectionString;
+            conn.ConnectionString = "Dsn=DB_Sigla32;Initial Catalog=DB2_TESDOCUM;";
         }
 
         /// <summary>
@@ -98,23 +97,23 @@ namespace DataUploader  {
         /// </summary>
         protected string urlCliente(string codice)
         {
-            string[] rDoc = new String[12];
-            rDoc[0] = codice;
+            string[] rCli = new String[12];
+            rCli[0] = codice;
             string sql = "SELECT DB2_CLIFO.CODICE, DB2_CLIFO.RAGIONESOC, DB2_CLIFO.COFI, DB2_CLIFO.TEL, '' AS CELL, 1 AS ENABLE_SMS, '' AS EMAIL,  DB2_CLIFO.INDIR1, DB2_CLIFO.CAP, DB2_CLIFO.LOCALITA, DB2_CLIFO.PROVINCIA, '' AS NoteCli FROM DB2_CLIFO WHERE DB2_CLIFO.TIPO='C' AND DB2_CLIFO.CODICE = ?;";
-            using (OdbcCommand command2 = new OdbcCommand(sql, conn))
+            using (OdbcCommand command = new OdbcCommand(sql, conn))
             {
-                // If no document row was read, rDoc[0] is null and the lookup runs with an
+                // If no document row was read, rCli[0] is null and the lookup runs with an
                 // empty code.
-                command2.Parameters.AddWithValue("CODICE", rDoc[0] ?? "");
-                using (OdbcDataReader reader2 = command2.ExecuteReader())
+                command.Parameters.AddWithValue("CODICE", rCli[0] ?? "");
+                using (OdbcDataReader reader = command.ExecuteReader())
                 {
-                    while (reader2.Read())
+                    while (reader.Read())
                     {
-                        rDoc = leggiRiga(reader2, 12);
+                        rCli = leggiRiga(reader, 12);
                     }
                 }
             }
-            return createUrlCli(rDoc);
+            return createUrlCli(rCli);
         }
 
         /// <summary>
@@ -124,8 +123,8 @@ namespace DataUploader  {
         public string[] getDocsUrls(string CodDoc, string Anno) {
 
             string[] result = new string[2];
-            string[] rCli = new string[19];
-            string[] rDoc = new String[12];
+            string[] rDoc = new string[19];
+            string[] rCli = new String[12];
             try
             { 
                 conn.Open();
@@ -146,17 +145,17 @@ namespace DataUploader  {
                         // If several rows match, the last one wins. If no row matches, result[0]
                         // stays null.
                         while (reader.Read()) {
-                            rCli = leggiRiga(reader, 19);
+                            rDoc = leggiRiga(reader, 19);
 
                             // Column 12 (CLI_FOR) is the customer code that links the document to
                             // the customer lookup below.
-                            rDoc[0] = rCli[12];
-                            result[0] = createUrlDoc(rCli);
+                            rCli[0] = rDoc[12];
+                            result[0] = createUrlDoc(rDoc);
                         }
                     }
                 }
 
-                result[1] = urlCliente(rDoc[0]);
+                result[1] = urlCliente(rCli[0]);
 
             }   
             catch (Exception)

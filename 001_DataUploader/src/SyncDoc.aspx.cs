@@ -36,7 +36,7 @@ namespace DataUploader {
                     for (int i = 0; i < listUrls.Length; i++) {
                         try
                         {
-                            string result = client.DownloadString(listUrls[i]);
+                            client.DownloadString(listUrls[i]);
                         }
                         catch { }
                     }
