@@ -44,19 +44,19 @@ namespace CyraVo
         public bool httpLog(string _testoPre)
         {
             bool answ = false;
-            string emailLoggata = "";
+            string prefissoHost = "";
             try
             {
                 // Reading the host can throw when no request is available, so the error is
                 // swallowed and the line is logged without the host prefix.
-                emailLoggata = String.Format(" | {0} | ", Request.UserHostName);
+                prefissoHost = String.Format(" | {0} | ", Request.UserHostName);
             }
             catch
             {
             }
 
             // The host tag comes before the caller's text, giving " | host | text".
-            lg.scriviLog(emailLoggata + _testoPre);
+            lg.scriviLog(prefissoHost + _testoPre);
             return answ;
         }
 
@@ -70,16 +70,16 @@ namespace CyraVo
         {
             // Same as the overload above, but the log type is passed on to the logger.
             bool answ = false;
-            string emailLoggata = "";
+            string prefissoHost = "";
             try
             {
                 // A failure here only drops the host prefix and never stops the log write.
-                emailLoggata = String.Format(" | {0} | ", Request.UserHostName);
+                prefissoHost = String.Format(" | {0} | ", Request.UserHostName);
             }
             catch
             {
             }
-            lg.scriviLog(emailLoggata + testoLog, tipo);
+            lg.scriviLog(prefissoHost + testoLog, tipo);
             return answ;
         }
     }

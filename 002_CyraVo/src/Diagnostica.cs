@@ -23,8 +23,7 @@ namespace CyraVo
                 TimeSpan uptime = GetUptime();
                 // The Days part keeps the remaining fields below a day, e.g. 90061 seconds gives
                 // "1 gg, 1 h, 1 min, 1 sec".
-                string uptimeString = string.Format("{0} gg, {1} h, {2} min, {3} sec", uptime.Days, uptime.Hours, uptime.Minutes, uptime.Seconds);
-                return uptimeString;
+                return string.Format("{0} gg, {1} h, {2} min, {3} sec", uptime.Days, uptime.Hours, uptime.Minutes, uptime.Seconds);
             }
         }
 
@@ -285,19 +284,17 @@ namespace CyraVo
 
             try
             {
-                string baseUrl = targetUrl;
-
                 // prima request
-                WebRequest req = WebRequest.Create(baseUrl);
+                WebRequest req = WebRequest.Create(targetUrl);
 
                 WebResponse resp = req.GetResponse();
 
                 Stream respStream = resp.GetResponseStream();
 
                 // Disposing the reader also closes the response stream.
-                using (StreamReader reader_sec = new StreamReader(respStream))
+                using (StreamReader reader = new StreamReader(respStream))
                 {
-                    sb.Append(reader_sec.ReadToEnd());
+                    sb.Append(reader.ReadToEnd());
                 }
             }
             catch (Exception ex)

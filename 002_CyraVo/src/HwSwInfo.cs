@@ -224,8 +224,7 @@ namespace CyraVo {
         /// </summary>
         /// <returns>oggetto DataObject</returns>
         public static HwSwInfo man(Assembly targetAssembly) {
-            HwSwInfo myInfo = new HwSwInfo(targetAssembly);
-            return myInfo;
+            return new HwSwInfo(targetAssembly);
         }
 
         /// <summary>

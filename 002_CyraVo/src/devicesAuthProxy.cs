@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
-using CyraVo;
 using CyraVo.memLayer;
 
 namespace CyraVo
@@ -627,8 +626,7 @@ namespace CyraVo
             {
                 if (ML.serializeSession)
                 {
-                    DS_Auth.UtentiDataTable tes = DataSetAdapter<DS_Auth.UtentiDataTable>.convert(ML.dsSessionObj("rigaUtente"));
-                    return tes[0];
+                    return DataSetAdapter<DS_Auth.UtentiDataTable>.convert(ML.dsSessionObj("rigaUtente"))[0];
                 }
                 else
                 {
@@ -670,10 +668,8 @@ namespace CyraVo
         {
             get
             {
-                bool fatto = false;
                 // utente diverso da vuoto
-                fatto = ((this.utente != "") || (this.email != "")) && (DeviceSecret != "");
-                return fatto;
+                return ((this.utente != "") || (this.email != "")) && (DeviceSecret != "");
             }
         }
 

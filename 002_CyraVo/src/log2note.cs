@@ -39,13 +39,13 @@ namespace CyraVo {
         /// Imposta stringa di connessione del datasource
         /// </summary>
         protected void setupConnectionString() {
-            string confKey = memLayer.ML.confReadString("LoggingConnectionString");
-            taAnagFilt.Connection.ConnectionString = confKey;
-            taAnagRec.Connection.ConnectionString = confKey;
-            taLogRec.Connection.ConnectionString = confKey;
-            taLogUt.Connection.ConnectionString = confKey;
-            ta_vLogUt.Connection.ConnectionString = confKey;
-            ta_vLogRec.Connection.ConnectionString = confKey;
+            string strConn = memLayer.ML.confReadString("LoggingConnectionString");
+            taAnagFilt.Connection.ConnectionString = strConn;
+            taAnagRec.Connection.ConnectionString = strConn;
+            taLogRec.Connection.ConnectionString = strConn;
+            taLogUt.Connection.ConnectionString = strConn;
+            ta_vLogUt.Connection.ConnectionString = strConn;
+            ta_vLogRec.Connection.ConnectionString = strConn;
         }
 
         /// <summary>
@@ -82,8 +82,7 @@ namespace CyraVo {
         /// </summary>
         /// <returns></returns>
         public DS_logging.v_logRecordsDataTable tabLogEventi() {
-            DS_logging.v_logRecordsDataTable tabLogEventi = ta_vLogRec.GetData();
-            return tabLogEventi;
+            return ta_vLogRec.GetData();
         }
 
         /// <summary>
@@ -91,8 +90,7 @@ namespace CyraVo {
         /// </summary>
         /// <returns></returns>
         public DS_logging.v_logUtenteDataTable tabLogNote() {
-            DS_logging.v_logUtenteDataTable tabLogNote = ta_vLogUt.GetData();
-            return tabLogNote;
+            return ta_vLogUt.GetData();
         }
 
         /// <summary>
@@ -101,8 +99,7 @@ namespace CyraVo {
         /// <param name="filtro">Stringa filtro</param>
         /// <returns></returns>
         public DS_logging.v_logRecordsDataTable tabLogEventi(string filtro) {
-            DS_logging.v_logRecordsDataTable tabLogEventi = ta_vLogRec.getByFiltro(filtro);
-            return tabLogEventi;
+            return ta_vLogRec.getByFiltro(filtro);
         }
 
         /// <summary>
@@ -111,8 +108,7 @@ namespace CyraVo {
         /// <param name="filtro">stringa filtro</param>
         /// <returns></returns>
         public DS_logging.v_logUtenteDataTable tabLogNote(string filtro) {
-            DS_logging.v_logUtenteDataTable tabLogNote = ta_vLogUt.getByFiltro(filtro);
-            return tabLogNote;
+            return ta_vLogUt.getByFiltro(filtro);
         }
 
         /// <summary>
@@ -149,8 +145,7 @@ namespace CyraVo {
         /// <param name="filtro">stringa filtro</param>
         /// <returns></returns>
         public DS_logging.T_logUtenteDataTable tabLogUt(string filtro) {
-            DS_logging.T_logUtenteDataTable tabLogUt = taLogUt.getByFiltro(filtro);
-            return tabLogUt;
+            return taLogUt.getByFiltro(filtro);
         }
 
         /// <summary>
